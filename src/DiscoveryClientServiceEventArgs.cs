@@ -1,0 +1,5 @@
+using Evvovik.Shared.Core;
+
+namespace Evvovik.Discovery
+{
+}
