@@ -21,6 +21,11 @@ namespace Evvovik.Discovery
         public event EventHandler<DiscoveryClientServiceEventArgs> ServiceUp;
         public event EventHandler<DiscoveryClientServiceEventArgs> ServiceDown;
 
+        public DiscoveryClient(IPEndPoint broadcastEndPoint, ILogger<DiscoveryClient> logger) : base(broadcastEndPoint, logger)
+        {
+            DiscoveryMember.HandleRequest += HandleRequest;
+        }
+
         public IReadOnlyCollection<IPAddress> LocalAddresses => DiscoveryMember.LocalAddresses;
 
         public async Task<List<IRegistrationServerEndpoint>> GetServers(CancellationToken cancellationToken = default)

@@ -1,0 +1,9 @@
+using System.Net;
+
+namespace Evvovik.Shared.Core
+{
+    public interface IRegistrationServerEndpoint
+    {
+        IPEndPoint EndPoint { get; }
+    }
+}
