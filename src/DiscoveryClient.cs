@@ -112,26 +112,4 @@ namespace Evvovik.Discovery
             DiscoveryMember.HandleRequest -= HandleRequest;
         }
     }
-
-    public class DiscoveryClientEventArgs : EventArgs
-    {
-        public DiscoveryClientEventArgs(IRegistrationServerEndpoint endPoint)
-        {
-            // Every event carries a non-null endpoint; only resolved senders raise events.
-            EndPoint = endPoint ?? throw new ArgumentNullException(nameof(endPoint));
-        }
-
-        public IRegistrationServerEndpoint EndPoint { get; }
-    }
-
-    public class DiscoveryClientServiceEventArgs : DiscoveryClientEventArgs
-    {
-        public DiscoveryClientServiceEventArgs(IRegistrationServerEndpoint endPoint, string serviceName) : base(
-            endPoint)
-        {
-            ServiceName = serviceName ?? throw new ArgumentNullException(nameof(serviceName));
-        }
-
-        public string ServiceName { get; }
-    }
 }
